@@ -1,0 +1,5 @@
+#region Usings
+
+using System.Windows.Forms;
+
+#endregion

@@ -1,0 +1,693 @@
+using System;
+using System.Xml;
+using System.IO;
+using System.Windows.Forms;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Net;
+
+namespace SqlMyTunesMC {
+	static class Settings {
+		private static string Filename = App.SETTINGSFILENAME;
+
+		public static bool FirstRun = true;
+		private static DateTime LastEvterixUpdate = DateTime.MinValue;
+		public static int MainWindowHeight = 0;
+		public static int MainWindowWidth = 0;
+		public static string LicenseKey = string.Empty;
+		public static bool Registered = false;
+		public static string LicenseHolder = string.Empty;
+		public static ulong Options = 0;
+		public static string SmartlistFolder = "Smartlists";
+		public static string SmartlistName = "4 or 5 Stars";
+		public static Dictionary<string, ulong> LibraryOptions = new Dictionary<string, ulong>();
+		public static Dictionary<string, SqlConfiguration> SqlConfigurations = new Dictionary<string,SqlConfiguration>();
+		public static Dictionary<string, Dictionary<string, FieldItem>> Fields = new Dictionary<string, Dictionary<string, FieldItem>>();
+		public static Dictionary<string, Dictionary<string, PlaylistItem>> Playlists = new Dictionary<string, Dictionary<string, PlaylistItem>>();
+		public static Dictionary<string, List<ActionItem>> Actions = new Dictionary<string, List<ActionItem>>();
+		public static int WaitOnLibraryLoadError = 1000;
+		public static int LibraryLoadRetries = 30;
+		public static string ExecuteAfterSync = string.Empty;
+		public static string ExecuteArguments = string.Empty;
+		public static int CurrentVersion = 0;
+		public static int LatestVersion = 0;
+		public static Dictionary<int, List<VersionChange>> VersionChanges = new Dictionary<int, List<VersionChange>>();
+
+		static Settings() {
+			try {
+				if (File.Exists(Filename)) {
+					using (System.IO.FileStream f = new System.IO.FileStream(Filename, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite)) {
+						FirstRun = false;
+						XmlDocument doc = new XmlDocument();
+						doc.XmlResolver = null;
+						doc.Load(f);
+						XmlElement root = doc["SqlMyTunesMC"];
+						int version = int.Parse(root.Attributes["Version"].InnerText.Replace(".", string.Empty).PadRight(4, '0'));
+
+						XmlAttribute attr = root.Attributes["License"];
+						if (attr != null) {
+							LicenseKey = attr.InnerText;
+						}
+
+						attr = root.Attributes["Owner"];
+						if (attr != null) {
+							LicenseHolder = attr.InnerText;
+						}
+
+						attr = root.Attributes["MainWindowHeight"];
+						if (attr != null) {
+							int.TryParse(attr.InnerText, out MainWindowHeight);
+						}
+
+						attr = root.Attributes["MainWindowWidth"];
+						if (attr != null) {
+							int.TryParse(attr.InnerText, out MainWindowWidth);
+						}
+
+						if (!TestLicense(LicenseHolder, LicenseKey)) {
+							LicenseKey = string.Empty;
+							LicenseHolder = string.Empty;
+							Registered = false;
+						} else {
+							Registered = true;
+						}
+
+						XmlElement settings = root["Settings"];
+						Options = ulong.Parse(settings["Options"].InnerText, NumberStyles.AllowHexSpecifier);
+						CurrentVersion = int.Parse(AboutBox.AssemblyVersion.Replace(".", string.Empty).PadRight(4, '0'));
+						LatestVersion = CurrentVersion;
+
+						if (version < 1250) {
+							Options |= 16ul;
+						}
+
+						if ((Options & 16ul) > 0) {
+							try {
+								XmlElement newElement = settings["LatestVersion"];
+								if (newElement != null) {
+									LatestVersion = int.Parse(newElement.InnerText);
+								}
+							}
+							catch { }
+							
+							try {
+								XmlElement updated = settings["LastEvterixUpdate"];
+								if (updated != null) {
+									try {
+										LastEvterixUpdate = DateTime.ParseExact(updated.InnerText, "yyyyMMddHHmmss", null);
+									}
+									catch { }
+								}
+
+								if ((DateTime.Now - LastEvterixUpdate).TotalDays >= 7) {
+									LastEvterixUpdate = DateTime.Now;
+
+									Uri theUrl = new Uri(App.UPDATESURL);
+									WebRequest theRequest = WebRequest.Create(theUrl);
+									WebResponse theResponse = theRequest.GetResponse();
+
+									XmlDocument theList = null;
+
+									using (Stream theStream = theResponse.GetResponseStream()) {
+										theList = new XmlDocument();
+										theList.XmlResolver = null;
+										theList.Load(theStream);
+									}
+
+									XmlElement root2 = theList["Evterix"];
+									foreach (XmlElement appNode in root2["Applications"]) {
+										if (appNode.Name != "Application") {
+											continue;
+										}
+
+										XmlAttribute nameAttr = appNode.Attributes["Name"];
+										if (nameAttr == null || nameAttr.InnerText != "SqlMyTunesMC") {
+											continue;
+										}
+
+										XmlAttribute currentVerAttr = appNode.Attributes["CurrentVersion"];
+										LatestVersion = int.Parse(currentVerAttr.InnerText.Replace(".", string.Empty).PadRight(4, '0'));
+
+										foreach (XmlElement changeNode in appNode["Changes"]) {
+											if (changeNode.Name != "Change") {
+												continue;
+											}
+	
+											int verNum = 0;
+											VersionChange thisChange = new VersionChange();
+
+											XmlAttribute verAttr = changeNode.Attributes["Version"];
+											if (verAttr != null) {
+												verNum = int.Parse(verAttr.InnerText.Replace(".", string.Empty).PadRight(4, '0'));
+
+												List<VersionChange> changes;
+												if (!VersionChanges.TryGetValue(verNum, out changes)) {
+													changes = new List<VersionChange>();
+												}
+												VersionChanges[verNum] = changes;
+
+												verAttr = changeNode.Attributes["Type"];
+												if (verAttr != null) {
+													thisChange.ChangeType = (ChangeTypeEnum)Enum.Parse(typeof(ChangeTypeEnum), verAttr.InnerText);
+													thisChange.Description = changeNode.InnerText;
+
+													changes.Add(thisChange);
+												}
+											}
+										}
+									}
+								}
+							}
+							catch { }
+						}
+
+						XmlElement waitOnLibraryLoadError = settings["WaitOnLibraryLoadError"];
+						if (waitOnLibraryLoadError != null) {
+							WaitOnLibraryLoadError = int.Parse(waitOnLibraryLoadError.InnerText);
+						}
+
+						XmlElement newElement1 = settings["LibraryLoadRetries"];
+						if (newElement1 != null) {
+							LibraryLoadRetries = int.Parse(newElement1.InnerText);
+						}
+
+						XmlElement execAfterSync = settings["ExecuteAfterExport"];
+						if (execAfterSync != null) {
+							ExecuteAfterSync = execAfterSync.InnerText;
+						}
+
+						XmlElement execArguments = settings["ExecuteArguments"];
+						if (execArguments != null) {
+							ExecuteArguments = execArguments.InnerText;
+						}
+
+						XmlElement newElement2 = settings["StockSmartlistFolder"];
+						if (newElement2 != null) {
+							SmartlistFolder = newElement2.InnerText;
+						}
+
+						XmlElement newElement3 = settings["StockSmartlistName"];
+						if (newElement3 != null) {
+							SmartlistName = newElement3.InnerText;
+						}
+
+						Playlists.Clear();
+
+						XmlElement libraries = settings["Libraries"];
+						foreach (XmlElement library in libraries) {
+							if (library.Name != "Library") {
+								continue;
+							}
+
+							XmlAttribute libName = library.Attributes["Name"];
+							if (libName != null) {
+								string name = libName.InnerText;
+								XmlAttribute libOpts = library.Attributes["Options"];
+								if (libOpts != null) {
+									LibraryOptions.Add(name, ulong.Parse(libOpts.InnerText, NumberStyles.AllowHexSpecifier));
+								} else {
+									LibraryOptions.Add(name, 0);
+								}
+
+								SqlConfiguration sql = new SqlConfiguration();
+								
+								libOpts = library.Attributes["Type"];
+								if (libOpts != null) {
+									sql.Type = (SqlTypeEnum)Enum.Parse(typeof(SqlTypeEnum), libOpts.InnerText);
+								}
+
+								libOpts = library.Attributes["Server"];
+								if (libOpts != null) {
+									sql.Server = libOpts.InnerText;
+								}
+
+								libOpts = library.Attributes["DB"];
+								if (libOpts != null) {
+									sql.Database = libOpts.InnerText;
+								}
+
+								libOpts = library.Attributes["UID"];
+								if (libOpts != null) {
+									sql.UserID = libOpts.InnerText;
+								}
+
+								libOpts = library.Attributes["PWD"];
+								if (libOpts != null && libOpts.InnerText != string.Empty) {
+									sql.Password = Encryption.Decrypt(libOpts.InnerText, Encryption.Decrypt(Encryption.Passes[0], Encryption.Pass));
+								}
+
+								libOpts = library.Attributes["WinAuth"];
+								if (libOpts != null) {
+									sql.UseWindowsAuthentication = bool.Parse(libOpts.InnerText);
+								}
+
+								SqlConfigurations.Add(name, sql);
+
+								Dictionary<string, FieldItem> fieldsItems = new Dictionary<string, FieldItem>();
+								Fields.Add(name, fieldsItems);
+								foreach (XmlElement field in library["Fields"]) {
+									if (field.Name != "Field") {
+										continue;
+									}
+
+									FieldItem newField = new FieldItem();
+									newField.Name = field.InnerText;
+
+									libOpts = field.Attributes["Type"];
+									if (libOpts != null) {
+										newField.Type = (FieldTypeEnum)Enum.Parse(typeof(FieldTypeEnum), libOpts.InnerText);
+									}
+
+									libOpts = field.Attributes["AllowNULL"];
+									if (libOpts != null) {
+										newField.AllowNULL = bool.Parse(libOpts.InnerText);
+									}
+
+									libOpts = field.Attributes["Selected"];
+									if (libOpts != null) {
+										newField.Selected = bool.Parse(libOpts.InnerText);
+									}
+
+									fieldsItems.Add(newField.Name, newField);
+								}
+
+								Dictionary<string, PlaylistItem> playlistItems = new Dictionary<string, PlaylistItem>();
+								Playlists.Add(name, playlistItems);
+								foreach (XmlElement playlist in library["Playlists"]) {
+									if (playlist.Name != "Playlist") {
+										continue;
+									}
+
+									PlaylistItem newPlaylist = new PlaylistItem();
+									newPlaylist.Path = playlist.InnerText;
+
+									libOpts = playlist.Attributes["Selected"];
+									if (libOpts != null) {
+										newPlaylist.Selected = bool.Parse(libOpts.InnerText);
+									}
+									
+									playlistItems.Add(newPlaylist.Path, newPlaylist);
+								}
+
+								List<ActionItem> actionItems = new List<ActionItem>();
+								Actions.Add(name, actionItems);
+								foreach (XmlElement action in library["Actions"]) {
+									if (action.Name != "Action") {
+										continue;
+									}
+
+									ActionItem newAction = new ActionItem();
+									newAction.StoredProcedureName = action.InnerText;
+
+									libOpts = action.Attributes["Type"];
+									if (libOpts != null) {
+										newAction.Type = (ActionTypeEnum)Enum.Parse(typeof(ActionTypeEnum), libOpts.InnerText);
+									}
+
+									libOpts = action.Attributes["Selected"];
+									if (libOpts != null) {
+										newAction.Selected = bool.Parse(libOpts.InnerText);
+									}
+
+									actionItems.Add(newAction);
+								}
+							}
+						}
+					}
+				}
+			} catch { }
+		}
+
+		public static List<ActionItem> GetDefaultActions() {
+			List<ActionItem> actionItems = new List<ActionItem>();
+
+			ActionItem setup = new ActionItem();
+			setup.Type = ActionTypeEnum.Setup;
+			setup.StoredProcedureName = SqlWorker.DefaultSetupStoredProcedure;
+			actionItems.Add(setup);
+			
+			ActionItem insertFile = new ActionItem();
+			insertFile.Type = ActionTypeEnum.InsertFile;
+			insertFile.StoredProcedureName = SqlWorker.DefaultInsertFileStoredProcedure;
+			actionItems.Add(insertFile);
+			
+			ActionItem insertPlaylist = new ActionItem();
+			insertPlaylist.Type = ActionTypeEnum.InsertPlaylist;
+			insertPlaylist.StoredProcedureName = SqlWorker.DefaultInsertPlaylistStoredProcedure;
+			actionItems.Add(insertPlaylist);
+			
+			ActionItem insertPlaylistFile = new ActionItem();
+			insertPlaylistFile.Type = ActionTypeEnum.InsertPlaylistFile;
+			insertPlaylistFile.StoredProcedureName = SqlWorker.DefaultInsertPlaylistFileStoredProcedure;
+			actionItems.Add(insertPlaylistFile);
+			
+			ActionItem finalize = new ActionItem();
+			finalize.Type = ActionTypeEnum.Finalize;
+			finalize.StoredProcedureName = SqlWorker.DefaultFinalizeStoredProcedure;
+			actionItems.Add(finalize);
+
+			return actionItems;
+		}
+			
+		public static Dictionary<string, FieldItem> GetDefaultFields() {
+			Dictionary<string, FieldItem> fieldItems = new Dictionary<string, FieldItem>();
+			
+			FieldItem field = new FieldItem();
+			field.Name = "Album Gain";
+			field.Type = FieldTypeEnum.Float;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "Bit Depth";
+			field.Type = FieldTypeEnum.Int;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "BPM";
+			field.Type = FieldTypeEnum.Int;
+			fieldItems.Add(field.Name, field);			
+
+			field = new FieldItem();
+			field.Name = "Channels";
+			field.Type = FieldTypeEnum.Int;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "Complete Album";
+			field.Type = FieldTypeEnum.Bit;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "Date";
+			field.Type = FieldTypeEnum.DateTime;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "Date (day)";
+			field.Type = FieldTypeEnum.Int;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "Date (year)";
+			field.Type = FieldTypeEnum.Int;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "Date Created";
+			field.Type = FieldTypeEnum.DateTime;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "Date Imported";
+			field.Type = FieldTypeEnum.DateTime;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "Date Modified";
+			field.Type = FieldTypeEnum.DateTime;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "Disc #";
+			field.Type = FieldTypeEnum.Int;
+			fieldItems.Add(field.Name, field);			
+
+			field = new FieldItem();
+			field.Name = "Duration";
+			field.Type = FieldTypeEnum.Int;
+			fieldItems.Add(field.Name, field);			
+
+			field = new FieldItem();
+			field.Name = "Height";
+			field.Type = FieldTypeEnum.Int;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "Intensity";
+			field.Type = FieldTypeEnum.Int;
+			fieldItems.Add(field.Name, field);			
+
+			field = new FieldItem();
+			field.Name = "Last Played";
+			field.Type = FieldTypeEnum.DateTime;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "Last Skipped";
+			field.Type = FieldTypeEnum.DateTime;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "Mix Album";
+			field.Type = FieldTypeEnum.Bit;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "Number Plays";
+			field.Type = FieldTypeEnum.Int;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "Peak Level";
+			field.Type = FieldTypeEnum.Int;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "Rating";
+			field.Type = FieldTypeEnum.Int;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "Recording Rule ID";
+			field.Type = FieldTypeEnum.Int;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "Removable";
+			field.Type = FieldTypeEnum.Bit;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "Replay Gain";
+			field.Type = FieldTypeEnum.Float;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "Rotation";
+			field.Type = FieldTypeEnum.Int;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "Sample Rate";
+			field.Type = FieldTypeEnum.Int;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "Skip Count";
+			field.Type = FieldTypeEnum.Int;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "Track #";
+			field.Type = FieldTypeEnum.Int;
+			fieldItems.Add(field.Name, field);
+			
+			field = new FieldItem();
+			field.Name = "Width";
+			field.Type = FieldTypeEnum.Int;
+			fieldItems.Add(field.Name, field);
+			
+			return fieldItems;
+		}
+
+		public static void Save(int h, int w) {
+			try {
+				using (FileStream f = new FileStream(Filename, FileMode.Create, FileAccess.Write, FileShare.None)) {
+					XmlWriterSettings toWrite = new XmlWriterSettings();
+					toWrite.Indent = true;
+					XmlWriter writer = null;
+
+					try {
+						writer = XmlWriter.Create(f, toWrite);
+
+						writer.WriteStartDocument();
+						writer.WriteStartElement("SqlMyTunesMC");
+
+						writer.WriteStartAttribute("Version");
+						writer.WriteString(AboutBox.AssemblyVersion);
+						writer.WriteEndAttribute();
+
+						writer.WriteStartAttribute("License");
+						writer.WriteString(LicenseKey);
+						writer.WriteEndAttribute();
+
+						writer.WriteStartAttribute("Owner");
+						writer.WriteString(LicenseHolder);
+						writer.WriteEndAttribute();
+
+						writer.WriteStartAttribute("MainWindowHeight");
+						writer.WriteString(h.ToString());
+						writer.WriteEndAttribute();
+
+						writer.WriteStartAttribute("MainWindowWidth");
+						writer.WriteString(w.ToString());
+						writer.WriteEndAttribute();
+
+						writer.WriteStartElement("Settings");
+
+						writer.WriteStartElement("Options");
+						writer.WriteString(Options.ToString("X"));
+						writer.WriteEndElement();
+
+						writer.WriteStartElement("LastEvterixUpdate");
+						writer.WriteString(LastEvterixUpdate.ToString("yyyyMMddHHmmss"));
+						writer.WriteEndElement();
+
+						writer.WriteStartElement("LatestVersion");
+						writer.WriteString(LatestVersion.ToString());
+						writer.WriteEndElement();
+
+						writer.WriteStartElement("WaitOnLibraryLoadError");
+						writer.WriteString(WaitOnLibraryLoadError.ToString());
+						writer.WriteEndElement();
+
+						writer.WriteStartElement("LibraryLoadRetries");
+						writer.WriteString(LibraryLoadRetries.ToString());
+						writer.WriteEndElement();
+
+						writer.WriteStartElement("StockSmartlistFolder");
+						writer.WriteString(SmartlistFolder.ToString());
+						writer.WriteEndElement();
+
+						writer.WriteStartElement("StockSmartlistName");
+						writer.WriteString(SmartlistName.ToString());
+						writer.WriteEndElement();
+
+						writer.WriteStartElement("ExecuteAfterExport");
+						writer.WriteString(ExecuteAfterSync);
+						writer.WriteEndElement();
+
+						writer.WriteStartElement("ExecuteArguments");
+						writer.WriteString(ExecuteArguments);
+						writer.WriteEndElement();
+
+						writer.WriteStartElement("Libraries");
+						foreach (string name in LibraryOptions.Keys) {
+							writer.WriteStartElement("Library");
+
+							writer.WriteStartAttribute("Name");
+							writer.WriteString(name);
+							writer.WriteEndAttribute();
+
+							writer.WriteStartAttribute("Options");
+							writer.WriteString(LibraryOptions[name].ToString("X"));
+							writer.WriteEndAttribute();
+
+							SqlConfiguration sql = SqlConfigurations[name];
+							
+							writer.WriteStartAttribute("Type");
+							writer.WriteString(sql.Type.ToString());
+							writer.WriteEndAttribute();
+
+							writer.WriteStartAttribute("Server");
+							writer.WriteString(sql.Server);
+							writer.WriteEndAttribute();
+
+							writer.WriteStartAttribute("DB");
+							writer.WriteString(sql.Database);
+							writer.WriteEndAttribute();
+
+							writer.WriteStartAttribute("UID");
+							writer.WriteString(sql.UserID);
+							writer.WriteEndAttribute();
+
+							writer.WriteStartAttribute("PWD");
+							if (sql.Password != string.Empty) {
+								writer.WriteString(Encryption.Encrypt(sql.Password, Encryption.Decrypt(Encryption.Passes[0], Encryption.Pass)));
+							} else {
+								writer.WriteString(string.Empty);
+							}
+							writer.WriteEndAttribute();
+
+							writer.WriteStartAttribute("WinAuth");
+							writer.WriteString(sql.UseWindowsAuthentication.ToString());
+							writer.WriteEndAttribute();
+
+							Dictionary<string, FieldItem> fieldsItems = Fields[name];
+							writer.WriteStartElement("Fields");
+							foreach (FieldItem fieldItem in fieldsItems.Values) {
+								writer.WriteStartElement("Field");
+								
+								writer.WriteStartAttribute("Type");
+								writer.WriteString(fieldItem.Type.ToString());
+								writer.WriteEndAttribute();
+								
+								writer.WriteStartAttribute("AllowNULL");
+								writer.WriteString(fieldItem.AllowNULL.ToString());
+								writer.WriteEndAttribute();
+								
+								writer.WriteStartAttribute("Selected");
+								writer.WriteString(fieldItem.Selected.ToString());
+								writer.WriteEndAttribute();
+								
+								writer.WriteString(fieldItem.Name);
+								
+								writer.WriteEndElement();
+							}
+							writer.WriteEndElement();
+
+							Dictionary<string, PlaylistItem> playlistItems = Playlists[name];
+							writer.WriteStartElement("Playlists");
+							foreach (PlaylistItem playlistItem in playlistItems.Values) {
+								writer.WriteStartElement("Playlist");
+								
+								writer.WriteStartAttribute("Selected");
+								writer.WriteString(playlistItem.Selected.ToString());
+								writer.WriteEndAttribute();
+								
+								writer.WriteString(playlistItem.Path);
+								
+								writer.WriteEndElement();
+							}
+							writer.WriteEndElement();
+
+							List<ActionItem> actionItems = Actions[name];
+							writer.WriteStartElement("Actions");
+							foreach (ActionItem actionItem in actionItems) {
+								writer.WriteStartElement("Action");
+								
+								writer.WriteStartAttribute("Type");
+								writer.WriteString(actionItem.Type.ToString());
+								writer.WriteEndAttribute();
+								
+								writer.WriteStartAttribute("Selected");
+								writer.WriteString(actionItem.Selected.ToString());
+								writer.WriteEndAttribute();
+								
+								writer.WriteString(actionItem.StoredProcedureName);
+								
+								writer.WriteEndElement();
+							}
+							writer.WriteEndElement();
+
+							writer.WriteEndElement();
+						}
+						writer.WriteEndElement();
+
+						writer.WriteEndElement();
+						writer.WriteEndElement();
+					} finally {
+						if (writer != null) {
+							writer.Close();
+						}
+					}
+				}
+			} catch { }
+		}
+			
+		public static bool TestLicense(string name, string key) {
+			string license = Encryption.TextToMD5(Encryption.Encrypt(name, Encryption.Decrypt(Encryption.Passes[1], Encryption.Pass)));
+			return license == key;
+		}
+	}
+}
