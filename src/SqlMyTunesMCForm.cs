@@ -145,6 +145,7 @@ namespace SqlMyTunesMC
             this.FillMCControls(true, true, true);
             this.SetConfigurationState();
             this.InitializeActions(true);
+            _initialising = false;
         }
         #endregion
         #endregion
@@ -284,6 +285,7 @@ namespace SqlMyTunesMC
                 if (mc != null)
                 {
                     // The COM reference is released on both the success path and the error path.
+                    if (System.Runtime.InteropServices.Marshal.IsComObject(mc))
                     System.Runtime.InteropServices.Marshal.ReleaseComObject(mc);
                     mc = null;
                 }
@@ -459,7 +461,7 @@ namespace SqlMyTunesMC
         #region OnFormClosing(FormClosingEventArgs)
         protected override void OnFormClosing(FormClosingEventArgs e)
         {
-            if (_synchronizer.Running != StatusEnum.NotRunning)
+            if (_synchronizer.Running != StatusEnum.Idle)
             {
                 switch (e.CloseReason)
                 {
@@ -498,7 +500,7 @@ namespace SqlMyTunesMC
             StatusEnum status;
             // Clicks made while a stop, close or shutdown request is pending fall through both
             // branches and do nothing.
-            if ((status = _synchronizer.Running) == StatusEnum.NotRunning)
+            if ((status = _synchronizer.Running) == StatusEnum.Idle)
             {
                 EnableControls(false);
                 Dictionary<string, int> libs;
@@ -1031,7 +1033,7 @@ namespace SqlMyTunesMC
                 return;
             }
 
-            if (_synchronizer.Running != StatusEnum.NotRunning)
+            if (_synchronizer.Running != StatusEnum.Idle)
             {
                 this.SetConfigurationState();
                 this.InitializeActions(true);

@@ -147,6 +147,7 @@ namespace SqlMyTunesMC
 							{
 								// The COM reference is released in a finally block so the player
 								// is freed even after an abort or an error.
+								if(System.Runtime.InteropServices.Marshal.IsComObject(mc))
 								System.Runtime.InteropServices.Marshal.ReleaseComObject(mc);
 								mc = null;
 							}
@@ -177,12 +178,12 @@ namespace SqlMyTunesMC
 
 			#region Notify Exit
 			// A stop, close or shutdown request left in Running is reported as it is. Only a plain
-			// Running status is turned into Success or Failure before the status goes back to
-			// Idle.
+			// Running status is turned into FinishingSuccessful or FinishingNotSuccessful before the
+			// status goes back to Idle.
 			StatusEnum previousStatus = this.Running;
 			if(previousStatus == StatusEnum.Running)
 			{
-				previousStatus = success ? StatusEnum.Success : StatusEnum.Failure;
+				previousStatus = success ? StatusEnum.FinishingSuccessful : StatusEnum.FinishingNotSuccessful;
 				this.Running = previousStatus;
 			}
 			this.Running = StatusEnum.Idle;
@@ -345,7 +346,7 @@ namespace SqlMyTunesMC
 							flist.Add(fi);
 							// Numeric fields are forced to length 1 on the shared FieldItem before
 							// the procedures are built from flist.
-							if(fi.Type == eMC_FieldType.NUMERIC && fi.Length != 1) fi.Length = 1;
+							if(fi.Type != FieldTypeEnum.VarChar && fi.Type != FieldTypeEnum.DateTime && fi.Length != 1) fi.Length = 1;
 						}
 						#endregion
 
@@ -906,8 +907,8 @@ namespace SqlMyTunesMC
 			{
 				case StatusEnum.Idle: 
 				case StatusEnum.Running: 
-				case StatusEnum.Success: 
-				case StatusEnum.Failure: 
+				case StatusEnum.FinishingSuccessful: 
+				case StatusEnum.FinishingNotSuccessful: 
 				default:
 					break;
 				case StatusEnum.CloseRequest:
