@@ -126,6 +126,7 @@ namespace SqlServerStandIn
         public List<ResultSet> Batch(string sql)
         {
             sql = Regex.Replace(sql, @"\bSET\s+NOCOUNT\s+(ON|OFF)\s*;?", string.Empty, RegexOptions.IgnoreCase).Trim();
+            sql = Regex.Replace(sql, @"^(\s*--[^\n]*(\n|$))+", string.Empty).Trim();
             Match m = CreateProcedure.Match(sql);
             if (m.Success)
             {
