@@ -2,9 +2,9 @@
 // which can't be had here. It holds only the types and members that SqlMyTunesMC calls, over
 // libraries kept in one XML file: the environment variable MC_LIBRARY_FILE names it, else it is
 // MCLibrary.xml beside the program. Every change is written back to that file at once. It lists
-// the libraries in the registry where the player keeps them, and takes the window messages that are
-// posted to the player through libuser32.so (user32.c): 20025 loads the library of index wParam,
-// 21020 makes a new smartlist at the stock folder and name, any other does nothing.
+// the libraries in the registry where the player keeps them, and takes the automation message (33768)
+// posted to the player through libuser32.so (user32.c): command (wParam) 20025 loads the library of
+// index lParam, 21020 makes a new smartlist at the stock folder and name, any other does nothing.
 //
 // <MediaCenter Version="12.0.100" Current="Music">
 //   <Library Name="Music" Path="/home/me/Music Library/">
@@ -136,6 +136,7 @@ namespace MediaCenter
     internal static class Store
     {
         public const string AutoFind = "localservers_autofind";
+        private const uint AutomationMessage = 33768;
         public static XmlDocument Doc;
         private static string _path;
         private static DateTime _written;
@@ -204,13 +205,14 @@ namespace MediaCenter
 
         private static int OnMessage(IntPtr hwnd, uint msg, uint wParam, uint lParam)
         {
-            switch (msg)
+            if (msg != AutomationMessage) return 0;
+            switch (wParam)
             {
                 case 20025:
                     // The libraries are counted as the registry lists them, the autofind ones left out.
                     using (RegistryKey key = Registry.CurrentUser.OpenSubKey(LibrariesKey()))
                     {
-                        string name = key.GetValueNames().Where(n => !((string)key.GetValue(n)).Contains(AutoFind)).ElementAt((int)wParam);
+                        string name = key.GetValueNames().Where(n => !((string)key.GetValue(n)).Contains(AutoFind)).ElementAt((int)lParam);
                         Doc.DocumentElement.SetAttribute("Current", name);
                     }
                     Save();
