@@ -1,6 +1,6 @@
 // Stand-in for Microsoft SQL Server, which can't be had here. It speaks enough TDS on 127.0.0.1 for
 // SqlMyTunesMC's own System.Data.SqlClient code: prelogin without encryption, one SQL login
-// (Windows authentication is refused), SQL batches, RPC calls of stored procedures with int,
+// (Windows authentication is refused), SQL batches, RPC calls of stored procedures and sp_executesql with int,
 // float, bit, datetime and string parameters, transactions, result sets and errors. Each database
 // is a SQLite file in the data folder. CREATE [OR ALTER] PROCEDURE, DROP PROCEDURE [IF EXISTS] and
 // EXEC name are kept by the stand-in; everything else, a procedure's body included, runs on SQLite
@@ -222,7 +222,7 @@ namespace SqlServerStandIn
             return double.Parse(text, CultureInfo.InvariantCulture);
         }
 
-        private List<ResultSet> Run(string sql, Dictionary<string, object> parameters)
+        public List<ResultSet> Run(string sql, Dictionary<string, object> parameters)
         {
             List<ResultSet> results = new List<ResultSet>();
             try
@@ -481,17 +481,22 @@ namespace SqlServerStandIn
             {
                 int nameLength = BitConverter.ToUInt16(p, i);
                 i += 2;
-                if (nameLength == 0xFFFF) throw new SqlError(2812, "Calls of system procedures by ID are not supported here.");
-                string name = Encoding.Unicode.GetString(p, i, nameLength * 2);
-                i += nameLength * 2 + 2;
+                // By ID only sp_executesql (10) is taken: a statement with its parameters, as SqlClient
+                // sends a parameterized text command.
+                if (nameLength == 0xFFFF && BitConverter.ToUInt16(p, i) != 10) throw new SqlError(2812, "Calls of system procedures by ID other than sp_executesql are not supported here.");
+                string name = nameLength == 0xFFFF ? null : Encoding.Unicode.GetString(p, i, nameLength * 2);
+                i += (nameLength == 0xFFFF ? 2 : nameLength * 2) + 2;
                 Dictionary<string, object> args = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+                List<object> unnamed = new List<object>();
                 while (i < p.Length && p[i] != 0xFF && p[i] != 0x80)
                 {
                     string parameter = Encoding.Unicode.GetString(p, i + 1, p[i] * 2);
                     i += 1 + p[i] * 2 + 1;
-                    args[parameter] = Value(p, ref i);
+                    if (parameter == string.Empty) unnamed.Add(Value(p, ref i));
+                    else args[parameter] = Value(p, ref i);
                 }
-                Send(Concat(Results(_session.Call(name, args), 0xFF), new byte[] { 0x79, 0, 0, 0, 0 }, Done(0xFE, 0, 0)));
+                List<ResultSet> results = name == null ? _session.Run((string)unnamed[0], args) : _session.Call(name, args);
+                Send(Concat(Results(results, 0xFF), new byte[] { 0x79, 0, 0, 0, 0 }, Done(0xFE, 0, 0)));
             }
             catch (SqlError e)
             {
