@@ -4,6 +4,8 @@ using System.Data;
 using System.Data.SqlClient;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Text;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -71,15 +73,28 @@ namespace SqlMyTunesMC.Tests
             Get<CheckBox>(form, "exportCheck").Checked = true;
             Get<Button>(form, "checkAllFieldsButton").PerformClick();
             Get<TreeView>(form, "playlistTree").Nodes[0].Checked = true;
+            ConnectMusic();
+            Settings.Actions["Music"].AddRange(actions);
+            form.InitializeActions(true);
+            return form;
+        }
+
+        /// <summary>Points the "Music" library's SQL configuration at the stand-in.</summary>
+        public static void ConnectMusic()
+        {
             SqlConfiguration config = Settings.SqlConfigurations["Music"];
             config.Server = Server;
             config.Database = Database;
             config.UserID = "sa";
             config.Password = Password;
             config.UseWindowsAuthentication = false;
-            Settings.Actions["Music"].AddRange(actions);
-            form.InitializeActions(true);
-            return form;
+        }
+
+        /// <summary>An update procedure that sets the Comment of file 2 alone.</summary>
+        public static ActionItem CommentSecond()
+        {
+            Sql("CREATE OR ALTER PROCEDURE [CommentSecond] AS SELECT 2 AS [FileKey], 'Run alone' AS [Comment]");
+            return Action(ActionTypeEnum.UpdatesToLibrary, "CommentSecond");
         }
 
         public static ActionItem Action(ActionTypeEnum type, string procedure)
@@ -148,6 +163,40 @@ namespace SqlMyTunesMC.Tests
                 new SqlDataAdapter(cmd).Fill(ds);
                 return ds.Tables.Count > 0 ? ds.Tables[0] : null;
             }
+        }
+
+        /// <summary>Serves the update list naming the version given, once for each request.</summary>
+        public static HttpListener ServeUpdates(string version)
+        {
+            HttpListener listener = new HttpListener();
+            listener.Prefixes.Add("http://127.0.0.1:8766/");
+            listener.Start();
+            byte[] list = Encoding.UTF8.GetBytes("<Evterix><Applications><Application Name=\"SqlMyTunesMC\" CurrentVersion=\"" + version
+                + "\"><Changes><Change Version=\"" + version + "\" Type=\"Fixed\">A fix.</Change></Changes></Application></Applications></Evterix>");
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        HttpListenerContext context = listener.GetContext();
+                        context.Response.OutputStream.Write(list, 0, list.Length);
+                        context.Response.Close();
+                    }
+                }
+                catch (Exception) { }
+            }) { IsBackground = true }.Start();
+            return listener;
+        }
+
+        public static void OldCheck(ulong options)
+        {
+            Fresh();
+            Settings.Options = options;
+            Settings.Save(500, 700);
+            File.WriteAllText(App.SETTINGSFILENAME, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(App.SETTINGSFILENAME),
+                "<LastEvterixUpdate>\\d+", "<LastEvterixUpdate>20200101000000"));
+            ReloadSettings();
         }
     }
 }

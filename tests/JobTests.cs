@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -44,11 +42,7 @@ namespace SqlMyTunesMC.Tests
             File.Delete(marker);
             Fresh();
             SqlMyTunesMCForm form = new SqlMyTunesMCForm(true, true, true);
-            Settings.SqlConfigurations["Music"].Server = Server;
-            Settings.SqlConfigurations["Music"].Database = Database;
-            Settings.SqlConfigurations["Music"].UserID = "sa";
-            Settings.SqlConfigurations["Music"].Password = Password;
-            Settings.SqlConfigurations["Music"].UseWindowsAuthentication = false;
+            ConnectMusic();
             Settings.LibraryOptions["Music"] = 1;
             Settings.ExecuteAfterSync = "touch";
             Settings.ExecuteArguments = marker;
@@ -181,8 +175,7 @@ namespace SqlMyTunesMC.Tests
         [Fact]
         public void RunSelectedRunsOnlyThatProcedure()
         {
-            Sql("CREATE OR ALTER PROCEDURE [CommentSecond] AS SELECT 2 AS [FileKey], 'Run alone' AS [Comment]");
-            ActionItem update = Action(ActionTypeEnum.UpdatesToLibrary, "CommentSecond");
+            ActionItem update = CommentSecond();
             using (SqlMyTunesMCForm form = Prepared(update, Action(ActionTypeEnum.PlaylistManagement, "ManagePlaylists")))
             {
                 TreeView tree = Get<TreeView>(form, "actionsTree");
@@ -198,11 +191,11 @@ namespace SqlMyTunesMC.Tests
         [Fact]
         public void LogHoldsTheRun()
         {
-            Sql("CREATE OR ALTER PROCEDURE [CommentSecond] AS SELECT 2 AS [FileKey], 'Run alone' AS [Comment]");
+            ActionItem update = CommentSecond();
             using (Prepared())
             {
                 Settings.Options = (ulong)EOptions.LogTrackChanges;
-                Run(Action(ActionTypeEnum.UpdatesToLibrary, "CommentSecond"));
+                Run(update);
                 string log = File.ReadAllText(App.LOGFILENAME);
                 Assert.Contains("<MC Version=\"12.0.100\" Library=\"Music\" />", log);
                 Assert.Contains("<UpdateFile Filename=\"/music/Rock/Second.mp3\" Field=\"Comment\" Value=\"Run alone\" />", log);
@@ -243,40 +236,6 @@ namespace SqlMyTunesMC.Tests
             Assert.Equal(500, Settings.MainWindowHeight);
             Assert.True(Settings.Fields["Music"]["Album"].Selected);
             Assert.Equal(1ul, Settings.LibraryOptions["Music"]);
-        }
-
-        /// <summary>Serves the update list naming the version given, once for each request.</summary>
-        internal static HttpListener ServeUpdates(string version)
-        {
-            HttpListener listener = new HttpListener();
-            listener.Prefixes.Add("http://127.0.0.1:8766/");
-            listener.Start();
-            byte[] list = Encoding.UTF8.GetBytes("<Evterix><Applications><Application Name=\"SqlMyTunesMC\" CurrentVersion=\"" + version
-                + "\"><Changes><Change Version=\"" + version + "\" Type=\"Fixed\">A fix.</Change></Changes></Application></Applications></Evterix>");
-            new Thread(() =>
-            {
-                try
-                {
-                    while (true)
-                    {
-                        HttpListenerContext context = listener.GetContext();
-                        context.Response.OutputStream.Write(list, 0, list.Length);
-                        context.Response.Close();
-                    }
-                }
-                catch (Exception) { }
-            }) { IsBackground = true }.Start();
-            return listener;
-        }
-
-        internal static void OldCheck(ulong options)
-        {
-            Fresh();
-            Settings.Options = options;
-            Settings.Save(500, 700);
-            File.WriteAllText(App.SETTINGSFILENAME, System.Text.RegularExpressions.Regex.Replace(File.ReadAllText(App.SETTINGSFILENAME),
-                "<LastEvterixUpdate>\\d+", "<LastEvterixUpdate>20200101000000"));
-            ReloadSettings();
         }
 
         [Fact]

@@ -141,14 +141,14 @@ namespace SqlMyTunesMC.Tests
         [Fact]
         public void UpdateCheckIgnoresTheCurrentVersionAndTheOptionOff()
         {
-            using (JobTests.ServeUpdates("1.3.0"))
+            using (ServeUpdates("1.3.0"))
             {
-                JobTests.OldCheck((ulong)EOptions.CheckForUpdates);
+                OldCheck((ulong)EOptions.CheckForUpdates);
                 Assert.Equal(Settings.CurrentVersion, Settings.LatestVersion);
             }
-            using (JobTests.ServeUpdates("2.0"))
+            using (ServeUpdates("2.0"))
             {
-                JobTests.OldCheck(0);
+                OldCheck(0);
                 Assert.Equal(Settings.CurrentVersion, Settings.LatestVersion);
             }
         }

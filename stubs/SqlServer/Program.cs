@@ -483,9 +483,10 @@ namespace SqlServerStandIn
                 i += 2;
                 // By ID only sp_executesql (10) is taken: a statement with its parameters, as SqlClient
                 // sends a parameterized text command.
-                if (nameLength == 0xFFFF && BitConverter.ToUInt16(p, i) != 10) throw new SqlError(2812, "Calls of system procedures by ID other than sp_executesql are not supported here.");
-                string name = nameLength == 0xFFFF ? null : Encoding.Unicode.GetString(p, i, nameLength * 2);
-                i += (nameLength == 0xFFFF ? 2 : nameLength * 2) + 2;
+                bool byId = nameLength == 0xFFFF;
+                if (byId && BitConverter.ToUInt16(p, i) != 10) throw new SqlError(2812, "Calls of system procedures by ID other than sp_executesql are not supported here.");
+                string name = byId ? null : Encoding.Unicode.GetString(p, i, nameLength * 2);
+                i += (byId ? 2 : nameLength * 2) + 2;
                 Dictionary<string, object> args = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                 List<object> unnamed = new List<object>();
                 while (i < p.Length && p[i] != 0xFF && p[i] != 0x80)
