@@ -324,6 +324,7 @@ namespace SqlMyTunesMC
             // 
             // allowNullsMenuItem
             // 
+            this.allowNullsMenuItem.CheckOnClick = true;
             this.allowNullsMenuItem.Name = "allowNullsMenuItem";
             this.allowNullsMenuItem.Size = new System.Drawing.Size(181, 22);
             this.allowNullsMenuItem.Text = "Allow NULL values";

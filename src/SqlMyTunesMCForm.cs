@@ -286,7 +286,7 @@ namespace SqlMyTunesMC
                 {
                     // The COM reference is released on both the success path and the error path.
                     if (System.Runtime.InteropServices.Marshal.IsComObject(mc))
-                    System.Runtime.InteropServices.Marshal.ReleaseComObject(mc);
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(mc);
                     mc = null;
                 }
             }
@@ -1300,7 +1300,7 @@ namespace SqlMyTunesMC
 			}
 			ActionItem ai = (ActionItem)tn.Tag;
 			actions.Remove(ai);
-			actionsTree.Nodes.Remove(tn);
+			tn.Remove();
 		}
 
 		private void upButton_Click(object sender, EventArgs e)
@@ -1331,7 +1331,7 @@ namespace SqlMyTunesMC
 			ActionItem ai = (ActionItem)removeTn.Tag;
 			
 			// i counts positions within parentTn only. The actions list holds the items of every
-			// category in one sequence, so j below counts across categories.
+			// category in one sequence, so j below is the position of the sibling that is passed.
 			int i = removeTn.Index - 1;
 			if (i < 0)
 			{
@@ -1344,7 +1344,7 @@ namespace SqlMyTunesMC
 			removeTn.Remove();
 			parentTn.Nodes.Insert(i, removeTn);
 			
-			int j = actions.IndexOf(ai) - 1;
+			int j = actions.IndexOf((ActionItem)removeTn.NextNode.Tag);
 			if (j < 0)
 			{
 				return;
@@ -1395,9 +1395,9 @@ namespace SqlMyTunesMC
 			removeTn.Remove();
 			parentTn.Nodes.Insert(i, removeTn);
 
-			// The same remove-then-insert shift applies to the settings list, using the item's
-			// position in the whole list.
-			int j = actions.IndexOf(ai) + 1;
+			// The same remove-then-insert shift applies to the settings list: the item lands just
+			// after the sibling that it passes, whatever other categories lie between them.
+			int j = actions.IndexOf((ActionItem)removeTn.PrevNode.Tag);
 			if (j >= actions.Count)
 			{
 				return;
@@ -1799,7 +1799,7 @@ namespace SqlMyTunesMC
 				List<ActionItem> actions = Settings.Actions[currentLibrary];
 				ActionItem ai = (ActionItem)e.Node.Tag;
 				actions.Remove(ai);
-				actionsTree.Nodes.Remove(e.Node);
+				e.Node.Remove();
 			}
 			else
 			{

@@ -148,7 +148,7 @@ namespace SqlMyTunesMC
 								// The COM reference is released in a finally block so the player
 								// is freed even after an abort or an error.
 								if(System.Runtime.InteropServices.Marshal.IsComObject(mc))
-								System.Runtime.InteropServices.Marshal.ReleaseComObject(mc);
+									System.Runtime.InteropServices.Marshal.ReleaseComObject(mc);
 								mc = null;
 							}
 							#endregion

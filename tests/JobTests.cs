@@ -85,6 +85,9 @@ namespace SqlMyTunesMC.Tests
                 view.Items.Cast<ListViewItem>().First(i => i.Text == "Rating").Selected = true;
                 Get<ToolStripComboBox>(form, "fieldTypeComboBox").SelectedIndex = 2;
                 Assert.Equal(FieldTypeEnum.Float, Settings.Fields["Music"]["Rating"].Type);
+                Get<ContextMenuStrip>(form, "fieldMenuStrip").Show(view, Point.Empty);
+                Get<ToolStripMenuItem>(form, "allowNullsMenuItem").PerformClick();
+                Assert.False(Settings.Fields["Music"]["Rating"].AllowNULL);
             }
         }
 
@@ -120,6 +123,25 @@ namespace SqlMyTunesMC.Tests
                 tree.SelectedNode = updates.Nodes[0];
                 Get<Button>(form, "deleteButton").PerformClick();
                 Assert.Equal(defaults, actions.Count);
+                Assert.Empty(updates.Nodes);
+            }
+        }
+
+        [Fact]
+        public void UpAndDownSetTheOrderActionsRunIn()
+        {
+            ActionItem a = Action(ActionTypeEnum.UpdatesToLibrary, "A"), b = Action(ActionTypeEnum.UpdatesToLibrary, "B"), c = Action(ActionTypeEnum.UpdatesToLibrary, "C");
+            ActionItem p = Action(ActionTypeEnum.PlaylistManagement, "P"), q = Action(ActionTypeEnum.PlaylistManagement, "Q");
+            using (SqlMyTunesMCForm form = Prepared(a, p, b, q, c))
+            {
+                TreeView tree = Get<TreeView>(form, "actionsTree");
+                List<ActionItem> actions = Settings.Actions["Music"];
+                tree.SelectedNode = All(tree.Nodes).First(n => n.Tag == c);
+                Get<Button>(form, "upButton").PerformClick();
+                Assert.Equal(new[] { a, p, c, b, q }, actions.Skip(actions.Count - 5));
+                tree.SelectedNode = All(tree.Nodes).First(n => n.Tag == a);
+                Get<Button>(form, "downButton").PerformClick();
+                Assert.Equal(new[] { p, c, a, b, q }, actions.Skip(actions.Count - 5));
             }
         }
 

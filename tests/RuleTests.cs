@@ -72,11 +72,8 @@ namespace SqlMyTunesMC.Tests
         [Fact]
         public void PlaylistManagementRefillsAndDeletes()
         {
-            Sql("DROP TABLE IF EXISTS [Drops]");
-            Sql("CREATE TABLE [Drops] ([PlaylistPath] NVARCHAR(400) NULL, [PlaylistName] NVARCHAR(400) NOT NULL, [Delete] BIT NOT NULL)");
-            Sql("INSERT INTO [Drops] ([PlaylistPath], [PlaylistName], [Delete]) VALUES (@p0, @p1, @p2)", "Rock", "Best", true);
             Sql("CREATE OR ALTER PROCEDURE [Refill] AS SELECT '' AS [PlaylistPath], 'Jazz' AS [PlaylistName], 1 AS [FileKey]; "
-                + "SELECT [PlaylistPath], [PlaylistName], [Delete] FROM [Drops]");
+                + "SELECT 'Rock' AS [PlaylistPath], 'Best' AS [PlaylistName], CAST(1 AS BIT) AS [Delete]");
             using (Prepared())
             {
                 Settings.Options = (ulong)(EOptions.LogPlaylistDelete);

@@ -4,8 +4,9 @@
 // float, bit, datetime and string parameters, transactions, result sets and errors. Each database
 // is a SQLite file in the data folder. CREATE [OR ALTER] PROCEDURE, DROP PROCEDURE [IF EXISTS] and
 // EXEC name are kept by the stand-in; everything else, a procedure's body included, runs on SQLite
-// with the parameters bound by name. A result column's type comes from its declared type (INT,
-// BIT, FLOAT, DATETIME, else string), or from its values where it has none.
+// with the parameters bound by name. A result column's type comes from its declared type or from
+// the type of the CAST(... AS type) AS [name] that it is (INT, BIT, FLOAT, DATETIME, else string),
+// or from its values where it has neither.
 //
 //   SqlServerStandIn --port 14330 --data DIR --user sa --password PWD [--load DB FILE.sql]...
 //
@@ -92,6 +93,7 @@ namespace SqlServerStandIn
         private static readonly Regex CreateProcedure = new Regex(@"^CREATE\s+(?<alter>OR\s+ALTER\s+)?PROC(?:EDURE)?\s+" + Name + @"(?<rest>.*)$", RegexOptions.Singleline | RegexOptions.IgnoreCase);
         private static readonly Regex DropProcedure = new Regex(@"^DROP\s+PROC(?:EDURE)?\s+(?<exists>IF\s+EXISTS\s+)?" + Name + @"\s*;?$", RegexOptions.IgnoreCase);
         private static readonly Regex ExecProcedure = new Regex(@"^EXEC(?:UTE)?\s+" + Name + @"\s*;?$", RegexOptions.IgnoreCase);
+        private static readonly Regex CastColumn = new Regex(@"\bCAST\s*\((?<value>(?:[^()]|\([^()]*\))*?)\s+AS\s+(?<type>\w+)(?:\s*\([^()]*\))?\s*\)\s+AS\s+\[?(?<name>\w+)\]?", RegexOptions.IgnoreCase);
         private static readonly Regex Parameter = new Regex(@"^\s*(?<name>@\w+)\s+\w+(?:\s*\([^)]*\))?(?:\s*=\s*(?<default>N?'(?:[^']|'')*'|[^\s,]+))?(?:\s+(?:OUT|OUTPUT|READONLY))?\s*$", RegexOptions.IgnoreCase);
         private readonly SqliteConnection _db;
         private bool _inTransaction;
@@ -229,7 +231,14 @@ namespace SqlServerStandIn
             {
                 using (SqliteCommand cmd = _db.CreateCommand())
                 {
-                    cmd.CommandText = sql;
+                    // SQLite keeps no type for a cast column, and a cast to DATETIME would keep only a
+                    // date's leading number, so that cast runs as TEXT.
+                    Dictionary<string, string> casts = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                    cmd.CommandText = CastColumn.Replace(sql, m =>
+                    {
+                        casts[m.Groups["name"].Value] = m.Groups["type"].Value;
+                        return m.Groups["type"].Value.Equals("DATETIME", StringComparison.OrdinalIgnoreCase) ? "CAST(" + m.Groups["value"].Value + " AS TEXT) AS [" + m.Groups["name"].Value + "]" : m.Value;
+                    });
                     if (parameters != null)
                     {
                         foreach (KeyValuePair<string, object> parameter in parameters)
@@ -244,7 +253,7 @@ namespace SqlServerStandIn
                     {
                         do
                         {
-                            if (reader.FieldCount > 0) results.Add(Read(reader));
+                            if (reader.FieldCount > 0) results.Add(Read(reader, casts));
                         } while (reader.NextResult());
                     }
                 }
@@ -256,7 +265,7 @@ namespace SqlServerStandIn
             return results;
         }
 
-        private static ResultSet Read(SqliteDataReader reader)
+        private static ResultSet Read(SqliteDataReader reader, Dictionary<string, string> casts)
         {
             ResultSet rs = new ResultSet();
             int n = reader.FieldCount;
@@ -281,7 +290,8 @@ namespace SqlServerStandIn
             rs.Kinds = new Kind[n];
             for (int i = 0; i < n; i++)
             {
-                rs.Kinds[i] = KindOf(declared[i], rs.Rows.Select(r => r[i]).Where(v => !(v is DBNull)));
+                string cast;
+                rs.Kinds[i] = KindOf(casts.TryGetValue(rs.Names[i], out cast) ? cast : declared[i], rs.Rows.Select(r => r[i]).Where(v => !(v is DBNull)));
             }
             return rs;
         }
