@@ -204,7 +204,9 @@ namespace SqlMyTunesMC {
 								string name = libName.InnerText;
 								XmlAttribute libOpts = library.Attributes["Options"];
 								if (libOpts != null) {
-									LibraryOptions.Add(name, ulong.Parse(libOpts.InnerText, NumberStyles.AllowHexSpecifier));
+									ulong libraryOptions;
+									ulong.TryParse(libOpts.InnerText, NumberStyles.AllowHexSpecifier, null, out libraryOptions);
+									LibraryOptions.Add(name, libraryOptions);
 								} else {
 									LibraryOptions.Add(name, 0);
 								}
@@ -213,7 +215,7 @@ namespace SqlMyTunesMC {
 								
 								libOpts = library.Attributes["Type"];
 								if (libOpts != null) {
-									sql.Type = (SqlTypeEnum)Enum.Parse(typeof(SqlTypeEnum), libOpts.InnerText);
+									Enum.TryParse(libOpts.InnerText, out sql.Type);
 								}
 
 								libOpts = library.Attributes["Server"];
@@ -238,7 +240,7 @@ namespace SqlMyTunesMC {
 
 								libOpts = library.Attributes["WinAuth"];
 								if (libOpts != null) {
-									sql.UseWindowsAuthentication = bool.Parse(libOpts.InnerText);
+									bool.TryParse(libOpts.InnerText, out sql.UseWindowsAuthentication);
 								}
 
 								SqlConfigurations.Add(name, sql);
@@ -255,17 +257,17 @@ namespace SqlMyTunesMC {
 
 									libOpts = field.Attributes["Type"];
 									if (libOpts != null) {
-										newField.Type = (FieldTypeEnum)Enum.Parse(typeof(FieldTypeEnum), libOpts.InnerText);
+										Enum.TryParse(libOpts.InnerText, out newField.Type);
 									}
 
 									libOpts = field.Attributes["AllowNULL"];
 									if (libOpts != null) {
-										newField.AllowNULL = bool.Parse(libOpts.InnerText);
+										bool.TryParse(libOpts.InnerText, out newField.AllowNULL);
 									}
 
 									libOpts = field.Attributes["Selected"];
 									if (libOpts != null) {
-										newField.Selected = bool.Parse(libOpts.InnerText);
+										bool.TryParse(libOpts.InnerText, out newField.Selected);
 									}
 
 									fieldsItems.Add(newField.Name, newField);
@@ -283,7 +285,7 @@ namespace SqlMyTunesMC {
 
 									libOpts = playlist.Attributes["Selected"];
 									if (libOpts != null) {
-										newPlaylist.Selected = bool.Parse(libOpts.InnerText);
+										bool.TryParse(libOpts.InnerText, out newPlaylist.Selected);
 									}
 									
 									playlistItems.Add(newPlaylist.Path, newPlaylist);
@@ -301,12 +303,12 @@ namespace SqlMyTunesMC {
 
 									libOpts = action.Attributes["Type"];
 									if (libOpts != null) {
-										newAction.Type = (ActionTypeEnum)Enum.Parse(typeof(ActionTypeEnum), libOpts.InnerText);
+										Enum.TryParse(libOpts.InnerText, out newAction.Type);
 									}
 
 									libOpts = action.Attributes["Selected"];
 									if (libOpts != null) {
-										newAction.Selected = bool.Parse(libOpts.InnerText);
+										bool.TryParse(libOpts.InnerText, out newAction.Selected);
 									}
 
 									actionItems.Add(newAction);
@@ -502,7 +504,7 @@ namespace SqlMyTunesMC {
 
 		public static void Save(int h, int w) {
 			try {
-				using (FileStream f = new FileStream(Filename, FileMode.Create, FileAccess.Write, FileShare.None)) {
+				using (MemoryStream f = new MemoryStream()) {
 					XmlWriterSettings toWrite = new XmlWriterSettings();
 					toWrite.Indent = true;
 					XmlWriter writer = null;
@@ -681,8 +683,12 @@ namespace SqlMyTunesMC {
 							writer.Close();
 						}
 					}
+					// The file is replaced only by a whole document, so a failure above leaves it as it was.
+					File.WriteAllBytes(Filename, f.ToArray());
 				}
-			} catch { }
+			} catch (Exception ex) {
+				MessageBox.Show("The settings could not be saved. " + ex.Message, AboutBox.AssemblyTitle);
+			}
 		}
 			
 		public static bool TestLicense(string name, string key) {

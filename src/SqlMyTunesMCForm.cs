@@ -182,81 +182,87 @@ namespace SqlMyTunesMC
                     // 12\Properties\Libraries". If the key is missing, it throws into the catch
                     // below.
                     Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.Registry.CurrentUser;
-                    Microsoft.Win32.RegistryKey key = hklm.OpenSubKey(String.Format(@"Software\J. River\Media Center {0}\Properties\Libraries", mcVersion.Major), false);
-
-                    // Fill libraryCombo with the list of available libraries.
-                    string libraryAuthority = string.Empty;
-                    string libraryShare = string.Empty;
-                    mc.GetLibrary(ref libraryAuthority, ref libraryShare);
-                    int ndx = 0;
-                    int selected = 0;
-                    string v;
-                    foreach (string k in key.GetValueNames())
+                    using (Microsoft.Win32.RegistryKey key = hklm.OpenSubKey(String.Format(@"Software\J. River\Media Center {0}\Properties\Libraries", mcVersion.Major), false))
                     {
-                        v = (string)key.GetValue(k);
-                        // ignore potential libraries
-                        if (!v.Contains("localservers_autofind"))
+                        // Fill libraryCombo with the list of available libraries.
+                        string libraryAuthority = string.Empty;
+                        string libraryShare = string.Empty;
+                        mc.GetLibrary(ref libraryAuthority, ref libraryShare);
+                        int ndx = 0;
+                        int selected = 0;
+                        string v;
+                        foreach (string k in key.GetValueNames())
                         {
-                            libraryCombo.Items.Add(k);
-                            // The library MC currently has open is preselected. If it is not
-                            // found, the first entry is used.
-                            if (k == libraryAuthority)
+                            v = (string)key.GetValue(k);
+                            // ignore potential libraries
+                            if (!v.Contains("localservers_autofind"))
                             {
-                                selected = ndx;
-                            }
-                            _libraries[k] = ndx++;
+                                libraryCombo.Items.Add(k);
+                                // The library MC currently has open is preselected. If it is not
+                                // found, the first entry is used.
+                                if (k == libraryAuthority)
+                                {
+                                    selected = ndx;
+                                }
+                                _libraries[k] = ndx++;
 
-                            //	Initialise settings.
-                            //	LibraryOptions
-                            if (!Settings.LibraryOptions.ContainsKey(k))
-                            {
-                                Settings.LibraryOptions.Add(k, 0);
-                            }
-                            //	SqlConfigurations
-                            if (!Settings.SqlConfigurations.ContainsKey(k))
-                            {
-                                Settings.SqlConfigurations.Add(k, new SqlConfiguration());
-                            }
-                            //	Fields
-                            if (!Settings.Fields.ContainsKey(k))
-                            {
-                                Settings.Fields.Add(k, Settings.GetDefaultFields());
-                            }
-                            //	Playlists
-                            if (!Settings.Playlists.ContainsKey(k))
-                            {
-                                Settings.Playlists.Add(k, new Dictionary<string, PlaylistItem>());
-                            }
-                            //	Actions
-                            if (!Settings.Actions.ContainsKey(k))
-                            {
-                                Settings.Actions.Add(k, Settings.GetDefaultActions());
+                                //	Initialise settings.
+                                //	LibraryOptions
+                                if (!Settings.LibraryOptions.ContainsKey(k))
+                                {
+                                    Settings.LibraryOptions.Add(k, 0);
+                                }
+                                //	SqlConfigurations
+                                if (!Settings.SqlConfigurations.ContainsKey(k))
+                                {
+                                    Settings.SqlConfigurations.Add(k, new SqlConfiguration());
+                                }
+                                //	Fields
+                                if (!Settings.Fields.ContainsKey(k))
+                                {
+                                    Settings.Fields.Add(k, Settings.GetDefaultFields());
+                                }
+                                //	Playlists
+                                if (!Settings.Playlists.ContainsKey(k))
+                                {
+                                    Settings.Playlists.Add(k, new Dictionary<string, PlaylistItem>());
+                                }
+                                //	Actions
+                                if (!Settings.Actions.ContainsKey(k))
+                                {
+                                    Settings.Actions.Add(k, Settings.GetDefaultActions());
+                                }
                             }
                         }
+                        libraryCombo.SelectedIndex = selected;
                     }
-                    libraryCombo.SelectedIndex = selected;
                 }
 
                 // Refresh fields and tree according to library selection.
                 {
                     string currentLibrary = (string)libraryCombo.SelectedItem;
                     
-                    // Repainting is held off while both lists are rebuilt.
+                    // Repainting is held off while both lists are rebuilt, and resumes even when
+                    // filling them fails.
                     fieldsView.BeginUpdate();
                     playlistTree.BeginUpdate();
-
-                    if (fillFields)
+                    try
                     {
-                        FillFieldsView(mc, Settings.Fields[currentLibrary]);
-                    }
+                        if (fillFields)
+                        {
+                            FillFieldsView(mc, Settings.Fields[currentLibrary]);
+                        }
 
-                    if (fillTree)
+                        if (fillTree)
+                        {
+                            RefreshTree(mc, Settings.Playlists[currentLibrary]);
+                        }
+                    }
+                    finally
                     {
-                        RefreshTree(mc, Settings.Playlists[currentLibrary]);
+                        fieldsView.EndUpdate();
+                        playlistTree.EndUpdate();
                     }
-
-                    fieldsView.EndUpdate();
-                    playlistTree.EndUpdate();
 
                     // ensure selected nodes are checked
                     foreach (TreeNode tn in GetAllNodes(playlistTree))
@@ -1755,6 +1761,12 @@ namespace SqlMyTunesMC
     	    Font nodeFont = e.Node.NodeFont;
     	    if (nodeFont == null) nodeFont = ((Control)sender).Font;
 			e.Graphics.DrawString(e.Node.Text, nodeFont, normalTextBrush, r.Left, r.Top + 2);
+			// Only the disabled colours are brushes of this paint; the system brushes stay.
+			if (!e.Node.IsEditing && !actionsTree.Enabled)
+			{
+				normalTextBrush.Dispose();
+				backgroundBrush.Dispose();
+			}
 			// draw focus box
 			if (((e.State & TreeNodeStates.Focused) != 0) && (!e.Node.IsEditing))
 			{
@@ -1849,6 +1861,11 @@ namespace SqlMyTunesMC
 
         private void SqlMyTunesMCForm_FormClosing(object sender, FormClosingEventArgs e)
         {
+            // A close cancelled while a sync runs leaves the form and its SQL form as they are.
+            if (e.Cancel)
+            {
+                return;
+            }
             _closing = true;
             if (_sqlForm != null && !_sqlForm.IsDisposed)
             {

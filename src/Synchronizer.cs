@@ -40,14 +40,13 @@ namespace SqlMyTunesMC
 		public void Start(string logFilename, Dictionary<string, int> libraries, List<ActionItem> execItems)
 		{
 			// Checking and setting the status are separate steps, so two calls at once could both
-			// pass. The status changes to Running only after the thread has started.
+			// pass. The status changes to Running before the thread starts, so neither the thread's
+			// own final status nor a stop request is overwritten.
 			if(this.Running != StatusEnum.Idle) return;
 
 			System.Threading.Thread runThread = new System.Threading.Thread(new ParameterizedThreadStart(this.Go));
-			runThread.Start(new object[]{logFilename, libraries, execItems});
-			// Setting the status after the thread starts leaves a short window where
-			// CheckCurrentStatus still sees Idle.
 			this.Running = StatusEnum.Running;
+			runThread.Start(new object[]{logFilename, libraries, execItems});
 		}
 		private void Go(object o)
 		{
@@ -476,7 +475,7 @@ namespace SqlMyTunesMC
 							{
 								if(System.DateTime.Now > lastUpdatedProgressDisplay.AddSeconds(.5) || kk == allFilesCount)
 								{
-									this.UpdateProgress(new ProgressEventArgs(k, "Exporting {0} of {1} of library \"{2}\"", kk, allFilesCount, library));
+									this.UpdateProgress(new ProgressEventArgs(kk, "Exporting {0} of {1} of library \"{2}\"", kk, allFilesCount, library));
 									lastUpdatedProgressDisplay = System.DateTime.Now;
 								}
 
@@ -816,6 +815,7 @@ namespace SqlMyTunesMC
 											IMJFilesAutomation plf = existingPlaylist.UnderlyingPlaylist.GetFiles();
 											plf.RemoveAll();
 											existingPlaylist.UnderlyingPlaylist.SetFiles(plf);
+											existingPlaylist.Files = null;
 										}
 										existingPlaylist.UnderlyingPlaylist.Set("Notes", mcp.Notes);
 									}
@@ -965,14 +965,13 @@ namespace SqlMyTunesMC
 				int attempts = Settings.LibraryLoadRetries;
 				mc.GetLibrary(ref libraryName_existing, ref libraryName_existing_fullpath);
 				// Polls until the player reports the requested library, trying at most
-				// Settings.LibraryLoadRetries times. If the retry count is 0 or less it never
-				// reaches 0, so the loop does not stop on its own.
+				// Settings.LibraryLoadRetries times, and once when the retry count is 0 or less.
 				while(libraryName != null && libraryName_existing != libraryName)
 				{
 					mc.GetLibrary(ref libraryName_existing, ref libraryName_existing_fullpath);
 					System.Threading.Thread.Sleep(Settings.WaitOnLibraryLoadError);
 					attempts--;
-					if(attempts == 0) throw new System.Exception(string.Format("Timeout searching for specified library (index {0}).", libraryIndex));
+					if(attempts <= 0) throw new System.Exception(string.Format("Timeout searching for specified library (index {0}).", libraryIndex));
 				}
 			}
 		}

@@ -68,6 +68,14 @@ namespace SqlMyTunesMC.Tests
                 Get<CheckBox>(form, "syncLibraryCheck").Checked = true;
                 Assert.Equal(3ul, Settings.LibraryOptions["Audiobooks"]);
                 Assert.Equal(0ul, Settings.LibraryOptions["Music"]);
+
+                // A tree that fails to fill still repaints once another library is chosen.
+                File.WriteAllText(LibraryFile, File.ReadAllText(LibraryFile).Replace("Name=\"Long\" Type=\"0\" Files=\"1\" />",
+                    "Name=\"Long\" Type=\"0\" Files=\"1\" /><Playlist ID=\"3\" Path=\"Gone\" Name=\"Orphan\" Type=\"0\" />"));
+                Get<Button>(form, "refreshTreeButton").PerformClick();
+                Get<ComboBox>(form, "libraryCombo").SelectedItem = "Music";
+                Pump();
+                Assert.True(All(Get<TreeView>(form, "playlistTree").Nodes).First(n => n.Text == "Rock").IsVisible);
             }
         }
 
@@ -247,17 +255,38 @@ namespace SqlMyTunesMC.Tests
         {
             Prepared().Dispose();
             Settings.Options = (ulong)EOptions.LogTrackChanges;
+            Settings.LibraryOptions["Audiobooks"] = 2;
             Settings.Save(500, 700);
             string file = File.ReadAllText(App.SETTINGSFILENAME);
             Assert.Contains("PWD=\"", file);
             Assert.DoesNotContain("\"" + Password + "\"", file);
+            // A type name no longer defined, early in the first library, costs that value alone.
+            File.WriteAllText(App.SETTINGSFILENAME, new System.Text.RegularExpressions.Regex("Type=\"Int\"").Replace(file, "Type=\"BigInt\"", 1));
             ReloadSettings();
+            Assert.Equal(FieldTypeEnum.VarChar, Settings.Fields["Music"]["Bit Depth"].Type);
+            Assert.Equal(2ul, Settings.LibraryOptions["Audiobooks"]);
             Assert.Equal(Password, Settings.SqlConfigurations["Music"].Password);
             Assert.Equal(Server, Settings.SqlConfigurations["Music"].Server);
             Assert.Equal((ulong)EOptions.LogTrackChanges, Settings.Options);
             Assert.Equal(500, Settings.MainWindowHeight);
             Assert.True(Settings.Fields["Music"]["Album"].Selected);
             Assert.Equal(1ul, Settings.LibraryOptions["Music"]);
+
+            // A save that fails leaves the file as it was, and says so.
+            file = File.ReadAllText(App.SETTINGSFILENAME);
+            Settings.LibraryOptions["Gone"] = 0;
+            string shown = null;
+            System.Windows.Forms.Timer dismiss = new System.Windows.Forms.Timer { Interval = 100 };
+            dismiss.Tick += delegate
+            {
+                foreach (Form box in Application.OpenForms.Cast<Form>().ToList()) { shown = box.Text; box.Close(); }
+            };
+            dismiss.Start();
+            Settings.Save(500, 700);
+            dismiss.Dispose();
+            Settings.LibraryOptions.Remove("Gone");
+            Assert.Equal(AboutBox.AssemblyTitle, shown);
+            Assert.Equal(file, File.ReadAllText(App.SETTINGSFILENAME));
         }
 
         [Fact]
