@@ -73,7 +73,7 @@ namespace SqlMyTunesMC {
 						}
 
 						XmlElement settings = root["Settings"];
-						Options = ulong.Parse(settings["Options"].InnerText, NumberStyles.AllowHexSpecifier);
+						ulong.TryParse(settings["Options"].InnerText, NumberStyles.AllowHexSpecifier, null, out Options);
 						CurrentVersion = int.Parse(AboutBox.AssemblyVersion.Replace(".", string.Empty).PadRight(4, '0'));
 						LatestVersion = CurrentVersion;
 
@@ -163,12 +163,18 @@ namespace SqlMyTunesMC {
 
 						XmlElement waitOnLibraryLoadError = settings["WaitOnLibraryLoadError"];
 						if (waitOnLibraryLoadError != null) {
-							WaitOnLibraryLoadError = int.Parse(waitOnLibraryLoadError.InnerText);
+							int wait;
+							if (int.TryParse(waitOnLibraryLoadError.InnerText, out wait)) {
+								WaitOnLibraryLoadError = wait;
+							}
 						}
 
 						XmlElement newElement1 = settings["LibraryLoadRetries"];
 						if (newElement1 != null) {
-							LibraryLoadRetries = int.Parse(newElement1.InnerText);
+							int retries;
+							if (int.TryParse(newElement1.InnerText, out retries)) {
+								LibraryLoadRetries = retries;
+							}
 						}
 
 						XmlElement execAfterSync = settings["ExecuteAfterExport"];

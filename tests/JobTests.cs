@@ -261,8 +261,11 @@ namespace SqlMyTunesMC.Tests
             Assert.Contains("PWD=\"", file);
             Assert.DoesNotContain("\"" + Password + "\"", file);
             // A type name no longer defined, early in the first library, costs that value alone.
-            File.WriteAllText(App.SETTINGSFILENAME, new System.Text.RegularExpressions.Regex("Type=\"Int\"").Replace(file, "Type=\"BigInt\"", 1));
+            // So does a malformed retry count before the libraries.
+            File.WriteAllText(App.SETTINGSFILENAME, new System.Text.RegularExpressions.Regex("Type=\"Int\"").Replace(file, "Type=\"BigInt\"", 1)
+                .Replace("<LibraryLoadRetries>30<", "<LibraryLoadRetries>thirty<"));
             ReloadSettings();
+            Assert.Equal(30, Settings.LibraryLoadRetries);
             Assert.Equal(FieldTypeEnum.VarChar, Settings.Fields["Music"]["Bit Depth"].Type);
             Assert.Equal(2ul, Settings.LibraryOptions["Audiobooks"]);
             Assert.Equal(Password, Settings.SqlConfigurations["Music"].Password);
@@ -270,6 +273,10 @@ namespace SqlMyTunesMC.Tests
             Assert.Equal((ulong)EOptions.LogTrackChanges, Settings.Options);
             Assert.Equal(500, Settings.MainWindowHeight);
             Assert.True(Settings.Fields["Music"]["Album"].Selected);
+            Assert.Equal(1ul, Settings.LibraryOptions["Music"]);
+            File.WriteAllText(App.SETTINGSFILENAME, File.ReadAllText(App.SETTINGSFILENAME).Replace("<Options>", "<Options>?"));
+            ReloadSettings();
+            Assert.Equal(0ul, Settings.Options);
             Assert.Equal(1ul, Settings.LibraryOptions["Music"]);
 
             // A save that fails leaves the file as it was, and says so.
