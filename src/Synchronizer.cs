@@ -56,7 +56,7 @@ namespace SqlMyTunesMC
 			List<ActionItem> execItems = (List<ActionItem>)args[2];
 
 			bool success = false;
-			string archiveFilename = null;
+			string resultingXML = null;
 			try
 			{
 				#region Cleanup previous old log file
@@ -76,9 +76,9 @@ namespace SqlMyTunesMC
 				#endregion
 
 				#region Create Log File
-				// Bit 1 of Settings.Options picks the archived log, and Destroy(true) then returns
-				// the archive file name reported at exit.
-				if((Settings.Options & 1) > 0)
+				// The LogToClipboard option keeps the log in memory, and Destroy(true) then returns
+				// its XML, which is put on the clipboard at exit.
+				if((Settings.Options & (ulong)EOptions.LogToClipboard) > 0)
 					Logger.Create();
 				else
 					Logger.Create(logfile);
@@ -161,8 +161,8 @@ namespace SqlMyTunesMC
 					#region finally: Destroy Log File
 				finally
 				{
-					if((Settings.Options & 1) > 0)
-						archiveFilename = Logger.Destroy(true);
+					if((Settings.Options & (ulong)EOptions.LogToClipboard) > 0)
+						resultingXML = Logger.Destroy(true);
 					else
 						Logger.Destroy(false);
 				}
@@ -186,7 +186,7 @@ namespace SqlMyTunesMC
 				this.Running = previousStatus;
 			}
 			this.Running = StatusEnum.Idle;
-			this.UpdateProgress(new ProgressEventArgs(true, previousStatus, archiveFilename));
+			this.UpdateProgress(new ProgressEventArgs(true, previousStatus, resultingXML));
 			#endregion
 		}
 
@@ -194,8 +194,6 @@ namespace SqlMyTunesMC
 		#region Synchronize
 		private int[] Synchronize(MCAutomation mc, Dictionary<string, int> libraries, List<ActionItem> execItems)
 		{
-			DateTime lastUpdatedProgressDisplay = DateTime.MinValue;
-
 			int count_total = 0;
 
 
@@ -684,19 +682,19 @@ namespace SqlMyTunesMC
 							foreach(DataTable dt in ds.Tables)
 							{
 								#region | each row
-								int counter_columns = 1;
+								int counter_rows = 1;
 
 								#region First ID Row
-								this.UpdateProgress(new ProgressEventArgs(counter_columns, dt.Rows.Count, 1));
+								this.UpdateProgress(new ProgressEventArgs(counter_rows, dt.Rows.Count, 1));
 								foreach(DataRow dr in dt.Rows)
 								{
 									#region Check for Progress Bar Update
-									if(DateTime.Now > lastUpdatedProgressDisplay.AddSeconds(.5) || counter_columns == dt.Rows.Count)
+									if(DateTime.Now > lastUpdatedProgressDisplay.AddSeconds(.5) || counter_rows == dt.Rows.Count)
 									{
-										this.UpdateProgress(new ProgressEventArgs(counter_columns));
+										this.UpdateProgress(new ProgressEventArgs(counter_rows));
 										lastUpdatedProgressDisplay = System.DateTime.Now;
 									}
-									counter_columns++;
+									counter_rows++;
 									#endregion
 									CheckCurrentStatus();
 
@@ -983,10 +981,10 @@ namespace SqlMyTunesMC
 			for(int j = 0; j < j_max; j++)
 			{
 				IMJPlaylistAutomation mcp = mcps.GetPlaylist(j);
-				MC.PLAYLIST_TYPES playlistType = (MC.PLAYLIST_TYPES)(-1);
+				MC.PLAYLIST_TYPES playlistType = MC.PLAYLIST_TYPES.UNDEFINED;
 				try
 				{
-					// A Type that is missing or not a number leaves -1 and the entry is skipped.
+					// A Type that is missing or not a number leaves UNDEFINED and the entry is skipped.
 					// Groups are included only when returnGroups is set.
 					playlistType = (MC.PLAYLIST_TYPES)int.Parse(mcp.Get("Type"));
 				}
