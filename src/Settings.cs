@@ -78,14 +78,14 @@ namespace SqlMyTunesMC {
 						LatestVersion = CurrentVersion;
 
 						if (version < 1250) {
-							Options |= 16ul;
+							Options |= (ulong)EOptions.CheckForUpdates;
 						}
 
-						if ((Options & 16ul) > 0) {
+						if ((Options & (ulong)EOptions.CheckForUpdates) > 0) {
 							try {
-								XmlElement newElement = settings["LatestVersion"];
-								if (newElement != null) {
-									LatestVersion = int.Parse(newElement.InnerText);
+								XmlElement latestVersion = settings["LatestVersion"];
+								if (latestVersion != null) {
+									LatestVersion = int.Parse(latestVersion.InnerText);
 								}
 							}
 							catch { }
@@ -114,8 +114,8 @@ namespace SqlMyTunesMC {
 										theList.Load(theStream);
 									}
 
-									XmlElement root2 = theList["Evterix"];
-									foreach (XmlElement appNode in root2["Applications"]) {
+									XmlElement listRoot = theList["Evterix"];
+									foreach (XmlElement appNode in listRoot["Applications"]) {
 										if (appNode.Name != "Application") {
 											continue;
 										}
@@ -169,10 +169,10 @@ namespace SqlMyTunesMC {
 							}
 						}
 
-						XmlElement newElement1 = settings["LibraryLoadRetries"];
-						if (newElement1 != null) {
+						XmlElement libraryLoadRetries = settings["LibraryLoadRetries"];
+						if (libraryLoadRetries != null) {
 							int retries;
-							if (int.TryParse(newElement1.InnerText, out retries)) {
+							if (int.TryParse(libraryLoadRetries.InnerText, out retries)) {
 								LibraryLoadRetries = retries;
 							}
 						}
@@ -187,14 +187,14 @@ namespace SqlMyTunesMC {
 							ExecuteArguments = execArguments.InnerText;
 						}
 
-						XmlElement newElement2 = settings["StockSmartlistFolder"];
-						if (newElement2 != null) {
-							SmartlistFolder = newElement2.InnerText;
+						XmlElement smartlistFolder = settings["StockSmartlistFolder"];
+						if (smartlistFolder != null) {
+							SmartlistFolder = smartlistFolder.InnerText;
 						}
 
-						XmlElement newElement3 = settings["StockSmartlistName"];
-						if (newElement3 != null) {
-							SmartlistName = newElement3.InnerText;
+						XmlElement smartlistName = settings["StockSmartlistName"];
+						if (smartlistName != null) {
+							SmartlistName = smartlistName.InnerText;
 						}
 
 						Playlists.Clear();
@@ -208,10 +208,10 @@ namespace SqlMyTunesMC {
 							XmlAttribute libName = library.Attributes["Name"];
 							if (libName != null) {
 								string name = libName.InnerText;
-								XmlAttribute libOpts = library.Attributes["Options"];
-								if (libOpts != null) {
+								XmlAttribute attribute = library.Attributes["Options"];
+								if (attribute != null) {
 									ulong libraryOptions;
-									ulong.TryParse(libOpts.InnerText, NumberStyles.AllowHexSpecifier, null, out libraryOptions);
+									ulong.TryParse(attribute.InnerText, NumberStyles.AllowHexSpecifier, null, out libraryOptions);
 									LibraryOptions.Add(name, libraryOptions);
 								} else {
 									LibraryOptions.Add(name, 0);
@@ -219,34 +219,34 @@ namespace SqlMyTunesMC {
 
 								SqlConfiguration sql = new SqlConfiguration();
 								
-								libOpts = library.Attributes["Type"];
-								if (libOpts != null) {
-									Enum.TryParse(libOpts.InnerText, out sql.Type);
+								attribute = library.Attributes["Type"];
+								if (attribute != null) {
+									Enum.TryParse(attribute.InnerText, out sql.Type);
 								}
 
-								libOpts = library.Attributes["Server"];
-								if (libOpts != null) {
-									sql.Server = libOpts.InnerText;
+								attribute = library.Attributes["Server"];
+								if (attribute != null) {
+									sql.Server = attribute.InnerText;
 								}
 
-								libOpts = library.Attributes["DB"];
-								if (libOpts != null) {
-									sql.Database = libOpts.InnerText;
+								attribute = library.Attributes["DB"];
+								if (attribute != null) {
+									sql.Database = attribute.InnerText;
 								}
 
-								libOpts = library.Attributes["UID"];
-								if (libOpts != null) {
-									sql.UserID = libOpts.InnerText;
+								attribute = library.Attributes["UID"];
+								if (attribute != null) {
+									sql.UserID = attribute.InnerText;
 								}
 
-								libOpts = library.Attributes["PWD"];
-								if (libOpts != null && libOpts.InnerText != string.Empty) {
-									sql.Password = Encryption.Decrypt(libOpts.InnerText, Encryption.Decrypt(Encryption.Passes[0], Encryption.Pass));
+								attribute = library.Attributes["PWD"];
+								if (attribute != null && attribute.InnerText != string.Empty) {
+									sql.Password = Encryption.Decrypt(attribute.InnerText, Encryption.Decrypt(Encryption.Passes[0], Encryption.Pass));
 								}
 
-								libOpts = library.Attributes["WinAuth"];
-								if (libOpts != null) {
-									bool.TryParse(libOpts.InnerText, out sql.UseWindowsAuthentication);
+								attribute = library.Attributes["WinAuth"];
+								if (attribute != null) {
+									bool.TryParse(attribute.InnerText, out sql.UseWindowsAuthentication);
 								}
 
 								SqlConfigurations.Add(name, sql);
@@ -261,19 +261,19 @@ namespace SqlMyTunesMC {
 									FieldItem newField = new FieldItem();
 									newField.Name = field.InnerText;
 
-									libOpts = field.Attributes["Type"];
-									if (libOpts != null) {
-										Enum.TryParse(libOpts.InnerText, out newField.Type);
+									attribute = field.Attributes["Type"];
+									if (attribute != null) {
+										Enum.TryParse(attribute.InnerText, out newField.Type);
 									}
 
-									libOpts = field.Attributes["AllowNULL"];
-									if (libOpts != null) {
-										bool.TryParse(libOpts.InnerText, out newField.AllowNULL);
+									attribute = field.Attributes["AllowNULL"];
+									if (attribute != null) {
+										bool.TryParse(attribute.InnerText, out newField.AllowNULL);
 									}
 
-									libOpts = field.Attributes["Selected"];
-									if (libOpts != null) {
-										bool.TryParse(libOpts.InnerText, out newField.Selected);
+									attribute = field.Attributes["Selected"];
+									if (attribute != null) {
+										bool.TryParse(attribute.InnerText, out newField.Selected);
 									}
 
 									fieldsItems.Add(newField.Name, newField);
@@ -289,9 +289,9 @@ namespace SqlMyTunesMC {
 									PlaylistItem newPlaylist = new PlaylistItem();
 									newPlaylist.Path = playlist.InnerText;
 
-									libOpts = playlist.Attributes["Selected"];
-									if (libOpts != null) {
-										bool.TryParse(libOpts.InnerText, out newPlaylist.Selected);
+									attribute = playlist.Attributes["Selected"];
+									if (attribute != null) {
+										bool.TryParse(attribute.InnerText, out newPlaylist.Selected);
 									}
 									
 									playlistItems.Add(newPlaylist.Path, newPlaylist);
@@ -307,14 +307,14 @@ namespace SqlMyTunesMC {
 									ActionItem newAction = new ActionItem();
 									newAction.StoredProcedureName = action.InnerText;
 
-									libOpts = action.Attributes["Type"];
-									if (libOpts != null) {
-										Enum.TryParse(libOpts.InnerText, out newAction.Type);
+									attribute = action.Attributes["Type"];
+									if (attribute != null) {
+										Enum.TryParse(attribute.InnerText, out newAction.Type);
 									}
 
-									libOpts = action.Attributes["Selected"];
-									if (libOpts != null) {
-										bool.TryParse(libOpts.InnerText, out newAction.Selected);
+									attribute = action.Attributes["Selected"];
+									if (attribute != null) {
+										bool.TryParse(attribute.InnerText, out newAction.Selected);
 									}
 
 									actionItems.Add(newAction);
@@ -511,12 +511,12 @@ namespace SqlMyTunesMC {
 		public static void Save(int h, int w) {
 			try {
 				using (MemoryStream f = new MemoryStream()) {
-					XmlWriterSettings toWrite = new XmlWriterSettings();
-					toWrite.Indent = true;
+					XmlWriterSettings writerSettings = new XmlWriterSettings();
+					writerSettings.Indent = true;
 					XmlWriter writer = null;
 
 					try {
-						writer = XmlWriter.Create(f, toWrite);
+						writer = XmlWriter.Create(f, writerSettings);
 
 						writer.WriteStartDocument();
 						writer.WriteStartElement("SqlMyTunesMC");
@@ -564,11 +564,11 @@ namespace SqlMyTunesMC {
 						writer.WriteEndElement();
 
 						writer.WriteStartElement("StockSmartlistFolder");
-						writer.WriteString(SmartlistFolder.ToString());
+						writer.WriteString(SmartlistFolder);
 						writer.WriteEndElement();
 
 						writer.WriteStartElement("StockSmartlistName");
-						writer.WriteString(SmartlistName.ToString());
+						writer.WriteString(SmartlistName);
 						writer.WriteEndElement();
 
 						writer.WriteStartElement("ExecuteAfterExport");
