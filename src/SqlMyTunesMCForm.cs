@@ -181,8 +181,8 @@ namespace SqlMyTunesMC
                     // version. Example: major version 12 reads "Software\J. River\Media Center
                     // 12\Properties\Libraries". If the key is missing, it throws into the catch
                     // below.
-                    Microsoft.Win32.RegistryKey hklm = Microsoft.Win32.Registry.CurrentUser;
-                    using (Microsoft.Win32.RegistryKey key = hklm.OpenSubKey(String.Format(@"Software\J. River\Media Center {0}\Properties\Libraries", mcVersion.Major), false))
+                    Microsoft.Win32.RegistryKey hkcu = Microsoft.Win32.Registry.CurrentUser;
+                    using (Microsoft.Win32.RegistryKey key = hkcu.OpenSubKey(String.Format(@"Software\J. River\Media Center {0}\Properties\Libraries", mcVersion.Major), false))
                     {
                         // Fill libraryCombo with the list of available libraries.
                         string libraryAuthority = string.Empty;
@@ -645,9 +645,9 @@ namespace SqlMyTunesMC
                     playlists.Add(p.Path, p);
                 }
 
-                // The type stays -1 when "Type" is missing or not numeric. Such an item falls
+                // The type stays UNDEFINED when "Type" is missing or not numeric. Such an item falls
                 // through to the inner default case, is put in no list, and is not shown.
-                MC.PLAYLIST_TYPES type = (MC.PLAYLIST_TYPES)(-1);
+                MC.PLAYLIST_TYPES type = MC.PLAYLIST_TYPES.UNDEFINED;
                 try { type = (MC.PLAYLIST_TYPES)Int32.Parse(mcPlaylist.Get("Type")); }
                 catch { }
 
@@ -764,7 +764,7 @@ namespace SqlMyTunesMC
         private void AddPlaylistToTree(PlaylistItem pl, Dictionary<string, IMJPlaylistAutomation> mcPlaylists, TreeNode root)
         {
             IMJPlaylistAutomation mcPlaylist = mcPlaylists[pl.Path];
-            MC.PLAYLIST_TYPES type = (MC.PLAYLIST_TYPES)(-1);
+            MC.PLAYLIST_TYPES type = MC.PLAYLIST_TYPES.UNDEFINED;
             try { type = (MC.PLAYLIST_TYPES)Int32.Parse(mcPlaylist.Get("Type")); }
             catch { }
 
@@ -843,12 +843,12 @@ namespace SqlMyTunesMC
 
                         if (!found)
                         {
-                            TreeNode a = new TreeNode(level, image, image);
-                            a.Name = pl.Path;
-                            a.Checked = pl.Selected;
-                            a.Tag = pl;
-                            parent.Nodes.Add(a);
-                            parent = a;
+                            TreeNode levelNode = new TreeNode(level, image, image);
+                            levelNode.Name = pl.Path;
+                            levelNode.Checked = pl.Selected;
+                            levelNode.Tag = pl;
+                            parent.Nodes.Add(levelNode);
+                            parent = levelNode;
                         }
                     }
                 }
@@ -964,8 +964,6 @@ namespace SqlMyTunesMC
                 e.Cancel = true;
                 return;
             }
-
-            ToolStripMenuItem tsmiDeselectAll = (ToolStripMenuItem)treeContextMenu.Items["deselectAllMenuItem"];
 
             PlaylistItem pl = (PlaylistItem)tn.Tag;
 
@@ -1833,7 +1831,7 @@ namespace SqlMyTunesMC
 		private void actionsTree_KeyUp(object sender, KeyEventArgs e)
 		{
 			// Only an unmodified F2 starts a rename, and only on action nodes.
-			if (e.KeyValue == 113) // F2
+			if (e.KeyCode == Keys.F2)
 			{
 				if (!e.Shift && !e.Control && !e.Alt)
 				{
