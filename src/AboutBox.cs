@@ -154,12 +154,11 @@ namespace SqlMyTunesMC {
 			// in Settings.Options is cleared on close. Logging to file has no bit of its own: it
 			// is stored as LogToClipboard being clear. For example, with only "create" and
 			// "clipboard" checked, the result is LogPlaylistCreate | LogToClipboard.
-			Settings.Options = ( UInt64 )( ( this.logPlaylistCreateCheck.Checked ? ( Int64 )( EOptions.LogPlaylistCreate ) : 0 )
-				| ( this.logPlaylistDeleteCheck.Checked ? ( Int64 )( EOptions.LogPlaylistDelete ) : 0 )
-				| ( this.logTrackChangesCheck.Checked ? ( Int64 )( EOptions.LogTrackChanges ) : 0 )
-				| ( this.logToClipboardButton.Checked ? ( Int64 )( EOptions.LogToClipboard ) : 0 )
-				| ( this.updatesCheck.Checked ? ( Int64 )( EOptions.CheckForUpdates ) : 0 )
-				);
+			Settings.Options = ( this.logPlaylistCreateCheck.Checked ? ( UInt64 )( EOptions.LogPlaylistCreate ) : 0 )
+				| ( this.logPlaylistDeleteCheck.Checked ? ( UInt64 )( EOptions.LogPlaylistDelete ) : 0 )
+				| ( this.logTrackChangesCheck.Checked ? ( UInt64 )( EOptions.LogTrackChanges ) : 0 )
+				| ( this.logToClipboardButton.Checked ? ( UInt64 )( EOptions.LogToClipboard ) : 0 )
+				| ( this.updatesCheck.Checked ? ( UInt64 )( EOptions.CheckForUpdates ) : 0 );
 
 			// The folder and name are stored exactly as typed, with no trimming or check, so an
 			// empty box saves an empty string.

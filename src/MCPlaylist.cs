@@ -32,7 +32,6 @@ namespace SqlMyTunesMC
         /// </summary>
         public MCPlaylist (MediaCenter.IMJPlaylistAutomation pl)
         {
-            ID = 0;
             this.UnderlyingPlaylist = pl;
             ID = pl.GetID();
             Path = (pl.Path == null) ? string.Empty : pl.Path.Trim();
