@@ -1402,7 +1402,7 @@ namespace SqlMyTunesMC
 			// The same remove-then-insert shift applies to the settings list: the item lands just
 			// after the sibling that it passes, whatever other categories lie between them.
 			int j = actions.IndexOf((ActionItem)removeTn.PrevNode.Tag);
-			if (j >= actions.Count)
+			if (j < 0)
 			{
 				return;
 			}
